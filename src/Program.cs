@@ -21,7 +21,7 @@ internal class Program
             throw new Exception("Winesrt is not installed!");
             
         FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Path.Combine(winsert_dir, "Winsert.Core.dll"));
-        if (new Version(versionInfo.FileMajorPart, versionInfo.ProductMinorPart, versionInfo.ProductBuildPart) < new Version(2, 4, 67))
+        if (new Version(versionInfo.ProductMajorPart, versionInfo.ProductMinorPart, versionInfo.ProductBuildPart) < new Version(2, 4, 67))
             throw new Exception("The currently installed version is too low!");
 
         string ini_path = Path.Combine(winsert_dir, "iTaxMinimumSums.ini");
