@@ -87,8 +87,7 @@ public class IniFile
         bool Done = true;
         while (Done)
         {
-            TimeSpan timeSpan = DateTime.Now - ts;
-            if (timeSpan.TotalSeconds > seconds)
+            if ((DateTime.Now - ts).TotalSeconds > seconds)
                 Done = false;
         }
     }
